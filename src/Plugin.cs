@@ -54,7 +54,7 @@ namespace EquipmentSets
             SetStore.Load();
             // Creating the runner here starts its per-frame Update as soon as the plugin loads.
             CoroutineRunner.Get();
-            new Harmony(PluginGuid).PatchAll(typeof(InventoryPatches));
+            new Harmony(PluginGuid).CreateClassProcessor(typeof(InventoryPatches)).Patch();
             Log.LogInfo("Equipment Sets 1.1.0 loaded.");
         }
     }
