@@ -166,10 +166,9 @@ public class InventoryController : MonoBehaviour
 
     public void Drop(Thing thing)
     {
-        CharacterComponent comp = _currentCharacter.Get<CharacterComponent>();
-        foreach (eEquipmentSlots slot in comp.Equipped.Where(kv => kv.Value == thing.Id).Select(kv => kv.Key).ToList())
-            comp.Equipped.Remove(slot);
-        comp.Things.Remove(thing);
+        _contextState.Thing = thing;
+        _contextMenuCallback(eInventoryOptions.UNEQUIP_ARMOR);
+        _currentCharacter.Get<CharacterComponent>().Things.Remove(thing);
         Refresh(false);
     }
 }
