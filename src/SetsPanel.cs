@@ -47,16 +47,17 @@ namespace EquipmentSets
             if (root == null)
                 return;
             VisualElement window = root.Q(WindowName);
+            bool open = window != null;
             Entity character = SetLogic.GetCharacter(_ctrl) ?? SetLogic.GetPlayerCharacters(_ctrl)?.FirstOrDefault();
-            if (force || _dirty || (window != null) != _builtOpen || character != _builtFor)
-                Build(root, character, window != null);
+            if (force || _dirty || open != _builtOpen || character != _builtFor)
+                Build(root, character, open);
             if (_panel == null)
                 return;
-            Rect r = root.worldBound;
-            if (window != null)
+            if (open)
             {
-                _panel.style.top = window.worldBound.y - r.y + Plugin.InventoryTop.Value;
-                _panel.style.right = r.xMax - window.worldBound.x + Plugin.InventoryGap.Value;
+                Rect r = root.worldBound, w = window.worldBound;
+                _panel.style.top = w.y - r.y + Plugin.InventoryTop.Value;
+                _panel.style.right = r.xMax - w.x + Plugin.InventoryGap.Value;
             }
             else
             {
