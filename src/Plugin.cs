@@ -5,7 +5,6 @@
  * to report read errors. The runner hosts the switching coroutines and calls SetsPanel.Tick once
  * per frame.
  */
-using System.Linq;
 using BepInEx;
 using BepInEx.Configuration;
 using BepInEx.Logging;
@@ -55,7 +54,7 @@ namespace EquipmentSets
             // Creating the runner here starts its per-frame Update as soon as the plugin loads.
             CoroutineRunner.Get();
             new Harmony(PluginGuid).CreateClassProcessor(typeof(InventoryPatches)).Patch();
-            Log.LogInfo("Equipment Sets 1.1.0 loaded.");
+            Log.LogInfo(PluginName + " " + PluginVersion + " loaded.");
         }
     }
 
