@@ -5,25 +5,27 @@
  * edges hard, and clamping stops the borders from bleeding into each other. HideAndDontSave keeps
  * the texture out of the hierarchy and stops Unity from unloading it as an unused asset.
  */
+using UnityEngine;
+
 namespace EquipmentSets
 {
     internal static class Icons
     {
-        private static UnityEngine.Texture2D _floppy;
+        private static Texture2D _floppy;
         /// <summary>
         /// Built only on first access. Later reads return the same cached instance.
         /// </summary>
-        public static UnityEngine.Texture2D Floppy
+        public static Texture2D Floppy
         {
             get
             {
                 if (_floppy != null)
                     return _floppy;
 
-                UnityEngine.Texture2D t = new UnityEngine.Texture2D(16, 16, UnityEngine.TextureFormat.RGBA32, false);
-                t.filterMode = UnityEngine.FilterMode.Point;
-                t.wrapMode = UnityEngine.TextureWrapMode.Clamp;
-                t.hideFlags = UnityEngine.HideFlags.HideAndDontSave;
+                Texture2D t = new Texture2D(16, 16, TextureFormat.RGBA32, false);
+                t.filterMode = FilterMode.Point;
+                t.wrapMode = TextureWrapMode.Clamp;
+                t.hideFlags = HideFlags.HideAndDontSave;
                 // The grid is written top row first, but a Unity texture's origin is bottom-left,
                 // so grid row y goes to pixel row 15 - y. For example, grid row 0 lands on row 15.
                 // Every row must be exactly 16 characters long, and there must be 16 rows, or the
@@ -39,16 +41,16 @@ namespace EquipmentSets
             }
         }
 
-        private static UnityEngine.Color ColorFor(char ch)
+        private static Color ColorFor(char ch)
         {
             switch (ch)
             {
-                case 'D': return new UnityEngine.Color(0.07f, 0.07f, 0.09f, 1f);     // dark outline
-                case 'B': return new UnityEngine.Color(0.22f, 0.36f, 0.66f, 1f);     // blue body
-                case 'S': return new UnityEngine.Color(0.78f, 0.80f, 0.84f, 1f);     // metal shutter
-                case 'L': return new UnityEngine.Color(0.94f, 0.92f, 0.86f, 1f);     // label
-                case 'G': return new UnityEngine.Color(0.62f, 0.60f, 0.56f, 1f);     // label lines
-                default: return new UnityEngine.Color(0f, 0f, 0f, 0f);               // '.' transparent
+                case 'D': return new Color(0.07f, 0.07f, 0.09f, 1f);     // dark outline
+                case 'B': return new Color(0.22f, 0.36f, 0.66f, 1f);     // blue body
+                case 'S': return new Color(0.78f, 0.80f, 0.84f, 1f);     // metal shutter
+                case 'L': return new Color(0.94f, 0.92f, 0.86f, 1f);     // label
+                case 'G': return new Color(0.62f, 0.60f, 0.56f, 1f);     // label lines
+                default: return new Color(0f, 0f, 0f, 0f);               // '.' transparent
             }
         }
 
