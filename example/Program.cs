@@ -71,7 +71,7 @@ namespace EquipmentSets.Example
         /// <summary>
         /// Runs frames until no switch is under way, and one more for the panel to follow.
         /// </summary>
-        private static void Frames()
+        public static void Frames()
         {
             while (MonoBehaviour.RunFrame())
             {

@@ -5,7 +5,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using EquipmentSets.Example;
-using UnityEngine;
 using Xunit;
 
 namespace EquipmentSets.Tests
@@ -51,9 +50,7 @@ namespace EquipmentSets.Tests
         {
             string report = null;
             SetLogic.Equip(host.Inventory, host.Inventory.Party[0], set, r => report = r);
-            while (MonoBehaviour.RunFrame())
-            {
-            }
+            Host.Frames();
             return report;
         }
 
